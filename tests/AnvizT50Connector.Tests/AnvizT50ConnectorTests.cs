@@ -56,7 +56,7 @@ namespace AnvizT50Connector.Tests
         }
 
         [Fact]
-        public void FramesCarryTheDeviceIdAndTheProtocolCrc()
+        public async Task FramesCarryTheDeviceIdAndTheProtocolCrc()
         {
             TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.3"), 5010);
             listener.Start();
@@ -67,7 +67,7 @@ namespace AnvizT50Connector.Tests
             listener.Stop();
 
             Assert.Equal(new byte[] { 0xA5, 0, 0, 0, 6, 0x3C, 0, 0, 0x68, 0xFE }, frame);
-            Assert.False(connecting.Result);
+            Assert.False(await connecting);
         }
 
         [Fact]
@@ -81,11 +81,12 @@ namespace AnvizT50Connector.Tests
 
             DataTable users = _connector.GetAllUserInfo();
             Assert.Equal(2, users.Rows.Count);
-            Assert.Equal("Maria Fern", users.Rows[0]["name"]);
-            Assert.Equal("0123", users.Rows[0]["password"]);
+            Assert.Equal("Maria Fern", (string)users.Rows[0]["name"]);
+            Assert.Equal("0123", (string)users.Rows[0]["password"]);
             Assert.True((bool)users.Rows[0]["hasAccess"]);
+            Assert.Equal(2, _terminal.Staff[1][22]);
             Assert.Equal(template, ((DataTable)users.Rows[0]["fingers"]).Rows[0]["templateBytes"]);
-            Assert.Equal("Rui", users.Rows[1]["name"]);
+            Assert.Equal("Rui", (string)users.Rows[1]["name"]);
             Assert.False((bool)users.Rows[1]["hasAccess"]);
         }
 
@@ -103,12 +104,12 @@ namespace AnvizT50Connector.Tests
         public void DeletedUserIsGoneAndAnUnknownOneFails()
         {
             _connector.ConnectEthernet();
-            for (int id = 1; id <= 13; id++)
+            for (int id = 1; id <= 14; id++)
                 _connector.SetUserInfo(id, "User " + id, "", 0, true, "", true, "", "", "");
 
             Assert.True(_connector.DeleteEnrollData(5, 0));
             List<int> ids = _connector.GetAllUserInfo(false, false, false).Rows.Cast<DataRow>().Select(row => (int)row["dwEnrollNumber"]).ToList();
-            Assert.Equal(Enumerable.Range(1, 13).Where(id => id != 5), ids);
+            Assert.Equal(Enumerable.Range(1, 14).Where(id => id != 5), ids);
 
             Assert.False(_connector.DeleteEnrollData(5, 0));
             Assert.Contains(_errors, error => error.Contains("0x06"));
@@ -134,15 +135,14 @@ namespace AnvizT50Connector.Tests
         }
 
         [Fact]
-        public void CardReadReachesTheHostAsUserVerify()
+        public async Task CardReadReachesTheHostAsUserVerify()
         {
             TaskCompletionSource<int> verified = new TaskCompletionSource<int>();
             _connector.UserVerify += (sender, e) => verified.TrySetResult(e.EnrollNumber);
             _connector.ConnectEthernet();
 
             _terminal.CardRead(42);
-            Assert.True(verified.Task.Wait(5000));
-            Assert.Equal(42, verified.Task.Result);
+            Assert.Equal(42, await verified.Task.WaitAsync(TimeSpan.FromSeconds(5)));
         }
 
         [Fact]
