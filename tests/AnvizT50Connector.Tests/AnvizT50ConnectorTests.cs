@@ -91,10 +91,14 @@ namespace AnvizT50Connector.Tests
         }
 
         [Fact]
-        public void EnrollDataWithoutTemplateFails()
+        public void EnrollDataAsStringIsStoredAndWithoutTemplateFails()
         {
+            byte[] template = Enumerable.Range(0, 338).Select(i => (byte)(i * 7)).ToArray();
             _connector.ConnectEthernet();
             _connector.SetUserInfo(1, "Rui", "", 0, true, "", true, "", "", "");
+
+            Assert.True(_connector.SetEnrollData(1, 0, 0, Convert.ToBase64String(template), 0));
+            Assert.Equal(template, _terminal.Templates[(1, 1)]);
 
             Assert.False(_connector.SetEnrollData(1, 0, 0, "", 0));
             Assert.Contains(_errors, error => error.Contains("0x45") && error.Contains("0x01"));
@@ -130,6 +134,10 @@ namespace AnvizT50Connector.Tests
             _terminal.CardRead(28);
             Assert.Equal(28, (int)_connector.GetNewRecords().Rows.Cast<DataRow>().Single()["dwEnrollNumber"]);
 
+            DateTime now = DateTime.Now;
+            Assert.Empty(_connector.GetGeneralLogData(true, now.AddDays(1), DateTime.MaxValue).Rows);
+            Assert.False(_connector.ClearLog(true, now.AddDays(1), DateTime.MaxValue));
+            Assert.Equal(28, _connector.GetGeneralLogData(true, now.AddHours(-1), now.AddHours(1)).Rows.Count);
             Assert.True(_connector.ClearLog(false, DateTime.MinValue, DateTime.MaxValue));
             Assert.Equal(0, _connector.GetGeneralLogData(false, DateTime.MinValue, DateTime.MaxValue).Rows.Count);
         }

@@ -218,6 +218,9 @@ namespace AnvizT50Connector
         {
            try
             {
+                if (byPeriod)
+                    throw new Exception();
+
                 return _anvizDevice.EraseAllRecords();
             }
             catch
@@ -279,7 +282,7 @@ namespace AnvizT50Connector
         /// <returns></returns>        
         public override bool SetEnrollData(int dwEnrollNumber, int dwBackupNumber, int dwMachinePrivilege, string dwEnrollData, int dwPassword)
         {
-            return PerformSetEnrollData(dwEnrollNumber, dwBackupNumber, dwMachinePrivilege, dwEnrollData, dwPassword, new byte[0] { });
+            return PerformSetEnrollData(dwEnrollNumber, dwBackupNumber, dwMachinePrivilege, dwEnrollData, dwPassword, null);
         }
 
         /// <summary>
@@ -307,7 +310,7 @@ namespace AnvizT50Connector
                 else
                     fingerOrder = AnvizT50Wrapper.Figer.F1;
 
-                return _anvizDevice.SetTemplateFinger(dwEnrollNumber, fingerOrder, templateBytes);
+                return _anvizDevice.SetTemplateFinger(dwEnrollNumber, fingerOrder, templateBytes ?? Convert.FromBase64String(dwEnrollData));
             }
             catch
             {
@@ -505,6 +508,11 @@ namespace AnvizT50Connector
                 DataTable movements = _anvizDevice.GetAllRecords();
                 if (movements == null || movements.Columns.Count == 0)
                     return AccessUtils.GenerateGeneralLogTable();
+
+                if (byPeriod)
+                    foreach (DataRow movement in movements.Select())
+                        if ((DateTime)movement["dateTime"] < startDate || (DateTime)movement["dateTime"] > endDate)
+                            movements.Rows.Remove(movement);
 
                 return movements;
             }
