@@ -91,7 +91,7 @@ namespace AnvizT50Connector
                 DataTable fingerTable = AccessUtils.GenerateFingerTable();            
                 int userId = Convert.ToInt32(row["dwEnrollNumber"]);
 
-                byte[] template = _anvizDevice.GetTemplateFinger(userId, AnvizT50Wrapper.Figer.F0);                
+                byte[] template = _anvizDevice.GetTemplateFinger(userId, AnvizT50Wrapper.Finger.F0);                
                 fingerTable.Rows.Add(0, String.Empty, 0, template);
 
                 row["fingers"] = fingerTable.Copy();
@@ -304,11 +304,11 @@ namespace AnvizT50Connector
         {
             try
             {
-                AnvizT50Wrapper.Figer fingerOrder = AnvizT50Wrapper.Figer.F0;
+                AnvizT50Wrapper.Finger fingerOrder = AnvizT50Wrapper.Finger.F0;
                 if (dwBackupNumber == 0)
-                    fingerOrder = AnvizT50Wrapper.Figer.F0;
+                    fingerOrder = AnvizT50Wrapper.Finger.F0;
                 else
-                    fingerOrder = AnvizT50Wrapper.Figer.F1;
+                    fingerOrder = AnvizT50Wrapper.Finger.F1;
 
                 return _anvizDevice.SetTemplateFinger(dwEnrollNumber, fingerOrder, templateBytes ?? Convert.FromBase64String(dwEnrollData));
             }

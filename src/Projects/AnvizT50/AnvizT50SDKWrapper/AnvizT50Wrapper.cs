@@ -14,7 +14,7 @@ namespace AnvizT50SDKWrapper
     /// </summary>
     public class AnvizT50Wrapper
     {
-        public enum Figer { F0, F1 }
+        public enum Finger { F0, F1 }
 
         public enum AccessTypes { card, none }
 
@@ -169,7 +169,7 @@ namespace AnvizT50SDKWrapper
             }
         }
 
-        public byte[] GetTemplateFinger(int userId, Figer finger)
+        public byte[] GetTemplateFinger(int userId, Finger finger)
         {
             try
             {
@@ -182,7 +182,7 @@ namespace AnvizT50SDKWrapper
             }
         }
 
-        public bool SetTemplateFinger(int userId, Figer finger, byte[] template)
+        public bool SetTemplateFinger(int userId, Finger finger, byte[] template)
         {
             try
             {
@@ -377,9 +377,9 @@ namespace AnvizT50SDKWrapper
             return false;
         }
 
-        private static byte BackupCode(Figer finger)
+        private static byte BackupCode(Finger finger)
         {
-            return (byte)(finger == Figer.F0 ? 1 : 2);
+            return (byte)(finger == Finger.F0 ? 1 : 2);
         }
 
         private static byte[] UserAndBackup(ulong userId, byte backupCode)
