@@ -115,8 +115,6 @@ namespace AnvizT50Connector
                 string password = row["password"].ToString();
                 bool hasAccess = AnvizT50Wrapper.GetBoolean(row["accessPerm"].ToString());
 
-                string accessType = row["accessPerm"].ToString();
-
                 userInfo.Rows.Add(id, name, password, 0, hasAccess, string.Empty, AccessUtils.GenerateFingerTable(), hasAccess, 0, new DataTable(), new DataTable());                
             }
 
